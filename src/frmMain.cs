@@ -785,6 +785,7 @@ namespace iTunesCleanList
 							// FormClosing saves the current settings first.
 							proc.CloseMainWindow();
 							System.Threading.Thread.Sleep(250);
+							this.apprestart = true;
                             Application.Restart();
 							break;
 						}
