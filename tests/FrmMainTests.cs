@@ -21,7 +21,7 @@ namespace iTunesCleanList.Tests
 
         public FrmMainTests()
         {
-            Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\QuataNo\iTunesApp", false);
+            ForgetSettings();
             dir = Path.Combine(Path.GetTempPath(), "cleanlist-" + Guid.NewGuid().ToString("N"));
             music = Path.Combine(dir, "music");
             Directory.CreateDirectory(Path.Combine(music, "sub"));
@@ -29,8 +29,14 @@ namespace iTunesCleanList.Tests
             Environment.SetEnvironmentVariable("ITUNES_LIBRARY", library);
         }
 
+        private static void ForgetSettings()
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\QuataNo\iTunesApp", false);
+        }
+
         public void Dispose()
         {
+            ForgetSettings();
             Directory.Delete(dir, true);
         }
 
@@ -52,16 +58,15 @@ namespace iTunesCleanList.Tests
         private static void OnUiThread(Action body)
         {
             Exception error = null;
-            using (ManualResetEventSlim done = new ManualResetEventSlim())
+            ManualResetEventSlim done = new ManualResetEventSlim();
+            uiWork.Add(() =>
             {
-                uiWork.Add(() =>
-                {
-                    try { body(); }
-                    catch (Exception e) { error = e; }
-                    done.Set();
-                });
-                done.Wait();
-            }
+                try { body(); }
+                catch (Exception e) { error = e; }
+                done.Set();
+            });
+            // A job that runs on instead of ending fails here rather than hanging the run.
+            if (!done.Wait(TimeSpan.FromSeconds(30))) throw new TimeoutException("The window did not finish.");
             if (error != null) throw new Exception("UI thread failed", error);
         }
 
