@@ -554,9 +554,9 @@ namespace iTunesCleanList
 
 			// add file types
 			{
-				// Extensions may be separated by spaces, semicolons or commas. Each piece becomes
-				// a search pattern "*" + piece in SearchFolder.
-				string[] temp = this.txtFileTypes.Text.Split( new char[] {' ', ';', ','} );
+				// Extensions may be separated by spaces, semicolons or commas. Each non-empty piece
+				// becomes a search pattern "*" + piece in SearchFolder.
+				string[] temp = this.txtFileTypes.Text.Split( new char[] {' ', ';', ','}, StringSplitOptions.RemoveEmptyEntries );
 				foreach( string ext in temp )
 				{
 					settings.FileExtensions.Add ( ext );
@@ -722,13 +722,16 @@ namespace iTunesCleanList
 
         private void worker_RunWorkerCompleted ( object sender, RunWorkerCompletedEventArgs e )
 		{
+			// did it fail?
+			if (e.Error != null) MessageBox.Show(e.Error.Message, "Update Profile", MessageBoxButtons.OK, MessageBoxIcon.Error);
+
 			// close progress
 			this.progresser.Close();
 			this.progresser.Dispose();
 			this.Cursor = Cursors.Default;
 
 			// did it complete OK?
-			if (e.Cancelled == false && this.worker.CancellationPending == false)
+			if (e.Error == null && e.Cancelled == false && this.worker.CancellationPending == false)
 			{
 				// shutdown when done?
 				if (this.chkShutdown.Checked)

@@ -184,12 +184,12 @@ namespace iTunesCleanList.Tests
             });
         }
 
-        private void Cleanup(bool remove)
+        private void Cleanup(bool remove, string types = ".mp3")
         {
             OnUiThread(() =>
             {
                 frmMain form = Open(new frmMain());
-                SetUp(form, ".mp3", remove);
+                SetUp(form, types, remove);
                 Get<Button>(form, "btnStart").PerformClick();
                 Assert.True(Get<Form>(form, "progresser").IsDisposed);
                 form.Close();
@@ -208,6 +208,49 @@ namespace iTunesCleanList.Tests
             Assert.Equal(new[] { kept, added }, File.ReadAllLines(library));
             Cleanup(true);
             Assert.Equal(new[] { kept, added }, File.ReadAllLines(library));
+            Cleanup(true, ".wav, .mp3  .m4a");
+            Assert.Equal(new[] { kept, added }, File.ReadAllLines(library));
+        }
+
+        [Fact]
+        public void StartThatFailsShowsTheErrorAndDoesNotShutDown()
+        {
+            Touch("a.mp3");
+            Environment.SetEnvironmentVariable("ITUNES_LIBRARY", Path.Combine(dir, "missing", "library.txt"));
+            string shown = null;
+            bool confirmed = false;
+            OnUiThread(() =>
+            {
+                frmMain form = Open(new frmMain());
+                SetUp(form, ".mp3", true);
+                Get<CheckBox>(form, "chkShutdown").Checked = true;
+                using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 })
+                {
+                    // Answers whatever window the finished cleanup opens over the main window.
+                    timer.Tick += (s, e) =>
+                    {
+                        foreach (Form open in Application.OpenForms.Cast<Form>().ToArray())
+                        {
+                            if (open is frmConfirm)
+                            {
+                                confirmed = true;
+                                ((Button)open.Controls.Find("btnCancel", true)[0]).PerformClick();
+                            }
+                            else if (!(open is frmMain) && !(open is frmProgress))
+                            {
+                                shown = open.Text;
+                                open.Close();
+                            }
+                        }
+                    };
+                    timer.Start();
+                    Get<Button>(form, "btnStart").PerformClick();
+                }
+                form.Close();
+            });
+
+            Assert.False(confirmed);
+            Assert.Equal("Update Profile", shown);
         }
 
         [Fact]

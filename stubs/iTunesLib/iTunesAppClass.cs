@@ -1,10 +1,12 @@
 // Stands in for the music player's COM library iTunesLib. The library is a plain text file, one
 // track's file location a line: ITUNES_LIBRARY names it, else "iTunes Library.txt" in the user's
-// Personal folder. Every change is written to the file at once.
+// Personal folder. Every change is written to the file at once. When the file's folder is missing,
+// the player cannot be reached and connecting fails as the COM class does.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.InteropServices;
 
 namespace iTunesLib
 {
@@ -17,6 +19,8 @@ namespace iTunesLib
             string path = Environment.GetEnvironmentVariable("ITUNES_LIBRARY");
             if (string.IsNullOrEmpty(path))
                 path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "iTunes Library.txt");
+            if (!Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(path))))
+                throw new COMException("The player cannot be reached: " + path);
             library = new Library(path);
         }
 
