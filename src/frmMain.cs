@@ -17,10 +17,10 @@ namespace iTunesCleanList
 		#region " Variables "
 
 		private System.Windows.Forms.ListBox lbLocations;
-		private System.Windows.Forms.Label label1;
+		private System.Windows.Forms.Label lblLocations;
 		private System.Windows.Forms.Button btnRemove;
 		private System.Windows.Forms.Button btnAdd;
-		private System.Windows.Forms.Label label2;
+		private System.Windows.Forms.Label lblFileTypes;
 		private System.Windows.Forms.TextBox txtFileTypes;
 		private System.Windows.Forms.GroupBox gpOptions;
 		private System.Windows.Forms.CheckBox chkShutdown;
@@ -31,13 +31,13 @@ namespace iTunesCleanList
 		private System.Windows.Forms.Button btnSave;
 		private System.Windows.Forms.Button btnLoad;
 		private System.Windows.Forms.CheckBox chkAutoStart;
-		private System.Windows.Forms.Label label3;
+		private System.Windows.Forms.Label lblSavedSettings;
 		private System.Windows.Forms.CheckBox chkAutoExit;
         private System.Windows.Forms.LinkLabel lnkFreeMusic;
         private System.Windows.Forms.CheckBox chkStayOnTop;
         private System.Windows.Forms.CheckBox chkRemember;
-        private System.Windows.Forms.Button button1;
-        private System.Windows.Forms.Button button2;
+        private System.Windows.Forms.Button btnPlaylists;
+        private System.Windows.Forms.Button btnHelp;
 
         private System.ComponentModel.IContainer components;
 
@@ -109,17 +109,17 @@ namespace iTunesCleanList
 		{
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(frmMain));
             this.lbLocations = new System.Windows.Forms.ListBox();
-            this.label1 = new System.Windows.Forms.Label();
+            this.lblLocations = new System.Windows.Forms.Label();
             this.btnRemove = new System.Windows.Forms.Button();
             this.btnAdd = new System.Windows.Forms.Button();
-            this.label2 = new System.Windows.Forms.Label();
+            this.lblFileTypes = new System.Windows.Forms.Label();
             this.txtFileTypes = new System.Windows.Forms.TextBox();
             this.gpOptions = new System.Windows.Forms.GroupBox();
             this.chkStayOnTop = new System.Windows.Forms.CheckBox();
             this.chkRemember = new System.Windows.Forms.CheckBox();
             this.chkAutoExit = new System.Windows.Forms.CheckBox();
             this.chkAutoStart = new System.Windows.Forms.CheckBox();
-            this.label3 = new System.Windows.Forms.Label();
+            this.lblSavedSettings = new System.Windows.Forms.Label();
             this.chkShutdown = new System.Windows.Forms.CheckBox();
             this.chkCloseiTunes = new System.Windows.Forms.CheckBox();
             this.chkRemoveEntries = new System.Windows.Forms.CheckBox();
@@ -127,8 +127,8 @@ namespace iTunesCleanList
             this.btnStart = new System.Windows.Forms.Button();
             this.btnSave = new System.Windows.Forms.Button();
             this.btnLoad = new System.Windows.Forms.Button();
-            this.button1 = new System.Windows.Forms.Button();
-            this.button2 = new System.Windows.Forms.Button();
+            this.btnPlaylists = new System.Windows.Forms.Button();
+            this.btnHelp = new System.Windows.Forms.Button();
             this.lnkFreeMusic = new System.Windows.Forms.LinkLabel();
             this.gpOptions.SuspendLayout();
             this.SuspendLayout();
@@ -147,15 +147,15 @@ namespace iTunesCleanList
             this.lbLocations.DragDrop += new System.Windows.Forms.DragEventHandler(this.lbLocations_DragDrop);
             this.lbLocations.DragEnter += new System.Windows.Forms.DragEventHandler(this.lbLocations_DragEnter);
             // 
-            // label1
+            // lblLocations
             // 
-            this.label1.AutoSize = true;
-            this.label1.Font = new System.Drawing.Font("Tahoma", 9F);
-            this.label1.Location = new System.Drawing.Point(13, 56);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(97, 14);
-            this.label1.TabIndex = 1;
-            this.label1.Text = "Media Locations:";
+            this.lblLocations.AutoSize = true;
+            this.lblLocations.Font = new System.Drawing.Font("Tahoma", 9F);
+            this.lblLocations.Location = new System.Drawing.Point(13, 56);
+            this.lblLocations.Name = "lblLocations";
+            this.lblLocations.Size = new System.Drawing.Size(97, 14);
+            this.lblLocations.TabIndex = 1;
+            this.lblLocations.Text = "Media Locations:";
             // 
             // btnRemove
             // 
@@ -179,15 +179,15 @@ namespace iTunesCleanList
             this.btnAdd.UseVisualStyleBackColor = true;
             this.btnAdd.Click += new System.EventHandler(this.btnAdd_Click);
             // 
-            // label2
+            // lblFileTypes
             // 
-            this.label2.AutoSize = true;
-            this.label2.Font = new System.Drawing.Font("Tahoma", 9F);
-            this.label2.Location = new System.Drawing.Point(14, 21);
-            this.label2.Name = "label2";
-            this.label2.Size = new System.Drawing.Size(100, 14);
-            this.label2.TabIndex = 4;
-            this.label2.Text = "Media File Types:";
+            this.lblFileTypes.AutoSize = true;
+            this.lblFileTypes.Font = new System.Drawing.Font("Tahoma", 9F);
+            this.lblFileTypes.Location = new System.Drawing.Point(14, 21);
+            this.lblFileTypes.Name = "lblFileTypes";
+            this.lblFileTypes.Size = new System.Drawing.Size(100, 14);
+            this.lblFileTypes.TabIndex = 4;
+            this.lblFileTypes.Text = "Media File Types:";
             // 
             // txtFileTypes
             // 
@@ -204,11 +204,11 @@ namespace iTunesCleanList
             this.gpOptions.Controls.Add(this.chkRemember);
             this.gpOptions.Controls.Add(this.chkAutoExit);
             this.gpOptions.Controls.Add(this.chkAutoStart);
-            this.gpOptions.Controls.Add(this.label3);
+            this.gpOptions.Controls.Add(this.lblSavedSettings);
             this.gpOptions.Controls.Add(this.chkShutdown);
             this.gpOptions.Controls.Add(this.chkCloseiTunes);
             this.gpOptions.Controls.Add(this.chkRemoveEntries);
-            this.gpOptions.Controls.Add(this.label2);
+            this.gpOptions.Controls.Add(this.lblFileTypes);
             this.gpOptions.Controls.Add(this.txtFileTypes);
             this.gpOptions.Font = new System.Drawing.Font("Tahoma", 9F);
             this.gpOptions.Location = new System.Drawing.Point(13, 207);
@@ -259,15 +259,15 @@ namespace iTunesCleanList
             this.chkAutoStart.Text = "Automatically start when loading saved settings";
             this.chkAutoStart.UseVisualStyleBackColor = true;
             // 
-            // label3
+            // lblSavedSettings
             // 
-            this.label3.AutoSize = true;
-            this.label3.Font = new System.Drawing.Font("Tahoma", 9F, System.Drawing.FontStyle.Bold);
-            this.label3.Location = new System.Drawing.Point(14, 147);
-            this.label3.Name = "label3";
-            this.label3.Size = new System.Drawing.Size(178, 14);
-            this.label3.TabIndex = 9;
-            this.label3.Text = "Options for Saved Settings:";
+            this.lblSavedSettings.AutoSize = true;
+            this.lblSavedSettings.Font = new System.Drawing.Font("Tahoma", 9F, System.Drawing.FontStyle.Bold);
+            this.lblSavedSettings.Location = new System.Drawing.Point(14, 147);
+            this.lblSavedSettings.Name = "lblSavedSettings";
+            this.lblSavedSettings.Size = new System.Drawing.Size(178, 14);
+            this.lblSavedSettings.TabIndex = 9;
+            this.lblSavedSettings.Text = "Options for Saved Settings:";
             // 
             // chkShutdown
             // 
@@ -345,29 +345,29 @@ namespace iTunesCleanList
             this.btnLoad.UseVisualStyleBackColor = true;
             this.btnLoad.Click += new System.EventHandler(this.btnLoad_Click);
             // 
-            // button1
+            // btnPlaylists
             // 
-            this.button1.Enabled = false;
-            this.button1.Font = new System.Drawing.Font("Tahoma", 9F);
-            this.button1.Location = new System.Drawing.Point(99, 448);
-            this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(144, 27);
-            this.button1.TabIndex = 12;
-            this.button1.Text = "Playlists...";
-            this.button1.UseVisualStyleBackColor = true;
-            this.button1.Visible = false;
-            this.button1.Click += new System.EventHandler(this.button1_Click);
+            this.btnPlaylists.Enabled = false;
+            this.btnPlaylists.Font = new System.Drawing.Font("Tahoma", 9F);
+            this.btnPlaylists.Location = new System.Drawing.Point(99, 448);
+            this.btnPlaylists.Name = "btnPlaylists";
+            this.btnPlaylists.Size = new System.Drawing.Size(144, 27);
+            this.btnPlaylists.TabIndex = 12;
+            this.btnPlaylists.Text = "Playlists...";
+            this.btnPlaylists.UseVisualStyleBackColor = true;
+            this.btnPlaylists.Visible = false;
+            this.btnPlaylists.Click += new System.EventHandler(this.btnPlaylists_Click);
             // 
-            // button2
+            // btnHelp
             // 
-            this.button2.Font = new System.Drawing.Font("Tahoma", 9F);
-            this.button2.Image = iTunesCleanList.Properties.Resources.itunes_help;
-            this.button2.Location = new System.Drawing.Point(12, 446);
-            this.button2.Name = "button2";
-            this.button2.Size = new System.Drawing.Size(31, 31);
-            this.button2.TabIndex = 13;
-            this.button2.UseVisualStyleBackColor = true;
-            this.button2.Click += new System.EventHandler(this.button2_Click);
+            this.btnHelp.Font = new System.Drawing.Font("Tahoma", 9F);
+            this.btnHelp.Image = iTunesCleanList.Properties.Resources.itunes_help;
+            this.btnHelp.Location = new System.Drawing.Point(12, 446);
+            this.btnHelp.Name = "btnHelp";
+            this.btnHelp.Size = new System.Drawing.Size(31, 31);
+            this.btnHelp.TabIndex = 13;
+            this.btnHelp.UseVisualStyleBackColor = true;
+            this.btnHelp.Click += new System.EventHandler(this.btnHelp_Click);
             // 
             // lnkFreeMusic
             // 
@@ -390,8 +390,8 @@ namespace iTunesCleanList
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(520, 485);
-            this.Controls.Add(this.button2);
-            this.Controls.Add(this.button1);
+            this.Controls.Add(this.btnHelp);
+            this.Controls.Add(this.btnPlaylists);
             this.Controls.Add(this.lnkFreeMusic);
             this.Controls.Add(this.btnLoad);
             this.Controls.Add(this.btnSave);
@@ -400,7 +400,7 @@ namespace iTunesCleanList
             this.Controls.Add(this.gpOptions);
             this.Controls.Add(this.btnAdd);
             this.Controls.Add(this.btnRemove);
-            this.Controls.Add(this.label1);
+            this.Controls.Add(this.lblLocations);
             this.Controls.Add(this.lbLocations);
             this.Font = new System.Drawing.Font("Tahoma", 8.25F);
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
@@ -1195,7 +1195,7 @@ namespace iTunesCleanList
             settings.HardSave();
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void btnPlaylists_Click(object sender, EventArgs e)
         {
             frmPlayLists playlists = new frmPlayLists();
             playlists.StartPosition = FormStartPosition.CenterParent;
@@ -1203,7 +1203,7 @@ namespace iTunesCleanList
             playlists.ShowDialog();
         }
 
-        private void button2_Click(object sender, EventArgs e)
+        private void btnHelp_Click(object sender, EventArgs e)
         {
             // The help page is looked up beside the executable, not in the current working
             // directory.

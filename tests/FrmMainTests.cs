@@ -130,7 +130,7 @@ namespace iTunesCleanList.Tests
             {
                 frmMain form = Open(new frmMain());
                 Assert.Equal(16, form.Icon.Width);
-                Assert.NotNull(Get<Button>(form, "button2").Image);
+                Assert.NotNull(Get<Button>(form, "btnHelp").Image);
                 Assert.NotNull(Get<LinkLabel>(form, "lnkFreeMusic").Image);
                 Assert.Equal(DefaultTypes, Get<TextBox>(form, "txtFileTypes").Text);
                 Assert.True(Get<CheckBox>(form, "chkRemoveEntries").Checked);
