@@ -190,39 +190,39 @@ namespace iTunesCleanList
                         string s = line.Trim();
                         // The value is taken as the text after the first ':'. Base64 and boolean
                         // values contain no colon, so they come through whole.
-                        string[] sari = s.Split(new char[] { ':' });
+                        string[] parts = s.Split(new char[] { ':' });
 
-                        switch (sari[0].ToLower())
+                        switch (parts[0].ToLower())
                         {
                             case "musiclocations":
-                                locations = DecodeSetting(sari[1]);
+                                locations = DecodeSetting(parts[1]);
                                 break;
                             case "fileextensions":
-                                filetypes = DecodeSetting(sari[1]);
+                                filetypes = DecodeSetting(parts[1]);
                                 break;
                             case "removeentries":
-                                removeentries = Convert.ToBoolean(sari[1]);
+                                removeentries = Convert.ToBoolean(parts[1]);
                                 break;
                             case "closeitunes":
-                                closeitunes = Convert.ToBoolean(sari[1]);
+                                closeitunes = Convert.ToBoolean(parts[1]);
                                 break;
                             case "shutdownpc":
-                                shutdown = Convert.ToBoolean(sari[1]);
+                                shutdown = Convert.ToBoolean(parts[1]);
                                 break;
                             case "autostart":
-                                autostart = Convert.ToBoolean(sari[1]);
+                                autostart = Convert.ToBoolean(parts[1]);
                                 break;
                             case "autoexit":
-                                autoexit = Convert.ToBoolean(sari[1]);
+                                autoexit = Convert.ToBoolean(parts[1]);
                                 break;
                             case "remembersettings":
-                                remember = Convert.ToBoolean(sari[1]);
+                                remember = Convert.ToBoolean(parts[1]);
                                 break;
                             case "stayontop":
-                                stayontop = Convert.ToBoolean(sari[1]);
+                                stayontop = Convert.ToBoolean(parts[1]);
                                 break;
                             case "version":
-                                version = Convert.ToInt32(sari[1]);
+                                version = Convert.ToInt32(parts[1]);
                                 break;
                             default:
                                 break;

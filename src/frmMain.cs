@@ -613,7 +613,7 @@ namespace iTunesCleanList
 			this.worker.DoWork += new System.ComponentModel.DoWorkEventHandler(this.worker_DoWork);
 			this.worker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.worker_RunWorkerCompleted);
 			this.worker.ProgressChanged += new System.ComponentModel.ProgressChangedEventHandler(this.worker_ProgressChanged);
-			this.worker.RunWorkerAsync((object)settings);
+			this.worker.RunWorkerAsync(settings);
 
 			// display progress
 			this.progresser.ShowDialog(this);
@@ -848,7 +848,7 @@ namespace iTunesCleanList
                         // distinct. With two such entries already recorded, the next one is named
                         // "(No File Name [3])".
                         this.data.DeleteTrack(fn == null ? "(No File Name [" + (this.data.DeletedTracks.Count + 1) + "])" : fn);
-						dtracks.Add ( (IITFileOrCDTrack)track );
+						dtracks.Add ( track );
 					}
 					else
 					{
@@ -892,7 +892,7 @@ namespace iTunesCleanList
 				this.data.TotalCounted = this.data.TotalCounted + dtracks.Count;
 				this.worker.ReportProgress(50, new ProgressInfo("Removing non-existent entries:\n", this.data.TotalCounted, 0));
 
-				foreach( IITFileOrCDTrack try1 in dtracks )
+				foreach( IITFileOrCDTrack dtrack in dtracks )
 				{
 					// Cancellation is checked before each delete, so tracks already deleted stay
 					// deleted.
@@ -904,8 +904,8 @@ namespace iTunesCleanList
 
 					// A third argument of 1 makes worker_ProgressChanged advance the bar by one
 					// step.
-					this.worker.ReportProgress(50, new ProgressInfo("Removing non-existent entries:\n" + try1.Name, 0, 1));
-					try1.Delete();
+					this.worker.ReportProgress(50, new ProgressInfo("Removing non-existent entries:\n" + dtrack.Name, 0, 1));
+					dtrack.Delete();
 				}
 			}
 			else
@@ -920,14 +920,14 @@ namespace iTunesCleanList
 			e.Cancel = this.data.Cancel;
 
 			// scan folders again
-			foreach( string folder2 in settings.MusicLocations )
+			foreach( string folder in settings.MusicLocations )
 			{
-				if ( Directory.Exists ( folder2 ) )
+				if ( Directory.Exists ( folder ) )
 				{
 					// This second pass actually adds files. It relies on the first pass having
 					// recorded nothing through AddTrack, so every new file is still reported as
 					// new here.
-					int val = this.SearchFolder ( folder2, false );
+					int val = this.SearchFolder ( folder, false );
 					if ( val == -1 )
 					{
 						e.Cancel = true;
